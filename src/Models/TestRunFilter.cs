@@ -1,5 +1,4 @@
 using System;
-using TestExecutive.Data.Models;
 
 namespace TestExecutive.Explorer.Models
 {

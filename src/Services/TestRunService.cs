@@ -9,7 +9,6 @@ using LiveChartsCore.SkiaSharpView.Painting;
 using LiveChartsCore.Themes;
 using Microsoft.EntityFrameworkCore;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using Serilog;
 using SkiaSharp;
@@ -18,7 +17,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using TestExecutive.Explorer.Events;
 using TestExecutive.Explorer.Helpers;
 using TestExecutive.Explorer.Models;
 using TestExecutive.Explorer.Properties;
@@ -42,8 +40,8 @@ namespace TestExecutive.Explorer.Services
         private List<Tester> _testers;
         private readonly StatusService _statusService;
 
-        public ObservableCollection<Axis> TimeSeriesAxes { get; set; }
-        public ObservableCollection<TestRunScriptPassFailData> ScriptsStatistics { get; set; }
+        public ObservableCollection<Axis> TimeSeriesAxes { get; set; } = new ObservableCollection<Axis>();
+        public ObservableCollection<TestRunScriptPassFailData> ScriptsStatistics { get; set; } = new ObservableCollection<TestRunScriptPassFailData>();
         public int TotalPassed
         {
             get { return _totalPassed; }
@@ -208,8 +206,8 @@ namespace TestExecutive.Explorer.Services
             return new PieSeries<double>
             {
                 Name = name,
-                DataLabelsFormatter = point => $"{name}: {point.PrimaryValue} %",
-                TooltipLabelFormatter = point => $"{name}: {point.PrimaryValue} %",
+                DataLabelsFormatter = point => $"{name}: {point.Coordinate.PrimaryValue} %",
+                ToolTipLabelFormatter = point => $"{name}: {point.Coordinate.PrimaryValue} %",
                 Values = new double[] { Math.Round(value, 2) },
                 Fill = new SolidColorPaint(color.AsSKColor(50)),
                 Stroke = new SolidColorPaint(color.AsSKColor(255)) { StrokeThickness = 3 }

@@ -1,0 +1,8 @@
+namespace TestExecutive.Explorer.Models
+{
+    public enum TestRunResultType
+    {
+        Pass,
+        Fail
+    }
+}
