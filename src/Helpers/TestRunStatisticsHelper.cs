@@ -37,7 +37,8 @@ namespace TestExecutive.Explorer.Helpers
             double yield = total == 0 ? 0 : passed * 100d / total;
 
             // The current month and the months before it, each listed even without runs.
-            var firstMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1 - _maxMonths);
+            var now = DateTime.Now;
+            var firstMonth = new DateTime(now.Year, now.Month, 1).AddMonths(1 - _maxMonths);
             var months = await testRuns.Where(tr => tr.StartTime >= firstMonth)
                                        .GroupBy(tr => new { tr.StartTime.Year, tr.StartTime.Month })
                                        .Select(g => new { g.Key.Year, g.Key.Month, Passed = g.Count(tr => tr.Passed), Failed = g.Count(tr => !tr.Passed) })
