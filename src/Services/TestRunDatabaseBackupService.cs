@@ -187,7 +187,7 @@ namespace TestExecutive.Explorer.Services
                                         JOIN
                                             (SELECT Id,
                                             CASE 
-                                                WHEN @curType = Test_run_id AND @curType2 = Parent_Id THEN @curRow := @curRow + 1
+                                                WHEN @curType = Test_run_id AND @curType2 <=> Parent_Id THEN @curRow := @curRow + 1
                                                 ELSE @curRow := 0
                                             END AS created_position,
                                             @curType := Test_run_id,

@@ -292,10 +292,10 @@ namespace TestExecutive.Explorer.ViewModels
             // The set removes duplicate ids, so each run is loaded once.
             var ids = enm.Cast<ServerTestRun>().Select(tr => tr.Id).ToHashSet();
 
-            var loadedEnm = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
-
             try
             {
+                var loadedEnm = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
+
                 new TestRunCSVReportGenerator(loadedEnm,
                     DialogServiceWrapper.RaiseSaveFileDialog(Resource.GenerateCSV,
                         ".csv", $"Report-{DateTime.Now:dd-MMM-yyyy-hh-mm-ss}", true)).Generate();
@@ -315,7 +315,16 @@ namespace TestExecutive.Explorer.ViewModels
 
             var ids = enm.Cast<ServerTestRun>().Select(tr => tr.Id).ToHashSet();
 
-            var loadedEnm = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
+            List<ServerTestRun> loadedEnm;
+            try
+            {
+                loadedEnm = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "An error occurred while loading test runs for printing.");
+                return;
+            }
 
             // A run that fails to print is logged and skipped, and the remaining runs still print.
             foreach (var testRun in loadedEnm)
@@ -358,7 +367,7 @@ namespace TestExecutive.Explorer.ViewModels
         /// <summary>
         /// A null script, tester, nest or result-type selection leaves that criterion unset in the
         /// filter. The status goes busy before the load, and goes back to not busy with the fetched
-        /// count afterwards.
+        /// count afterwards, or with the error message when the load fails.
         /// </summary>
         private async Task QueryDbTask()
         {
@@ -401,6 +410,7 @@ namespace TestExecutive.Explorer.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex, "An error occurred while querying the database.");
+                StatusService.ReportNotBusy(Resource.ErrorDuringDbOperation);
             }
         }
 

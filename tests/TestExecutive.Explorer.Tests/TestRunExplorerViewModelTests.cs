@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using IDEA.Settings.Manager;
 using IDEA.TestRuns.DB;
+using IDEA.TestRuns.Services;
 using IDEA.UI.Wpf.Services;
 using TestExecutive.Explorer.Services;
 using TestExecutive.Explorer.ViewModels;
@@ -57,6 +58,21 @@ namespace TestExecutive.Explorer.Tests
             Assert.StartsWith("TestRun,Script,Tester,", lines[0]);
             Assert.Contains(lines, line => line.Contains("ScriptA") && line.Contains("Measure V"));
             Assert.Contains(lines, line => line.Contains("ScriptB") && line.Contains("Measure I"));
+        }
+
+        [Fact]
+        public void FailedLoadIsLoggedAndWritesNothing()
+        {
+            DialogServiceWrapper.UserAnswer = () => Path.Combine(_folder, "report.csv");
+            using (var context = new TestRunDatabaseService())
+            {
+                context.Database.EnsureDeleted();
+            }
+
+            _viewModel.PrintResultsCommand.Execute(_runs);
+            _viewModel.ExportResultsCommand.Execute(_runs);
+
+            Assert.Empty(Directory.GetFiles(_folder));
         }
 
         [Fact]
