@@ -148,10 +148,6 @@ namespace TestExecutive.Explorer.Services
         {
             // The collection is created once and then cleared and refilled, so bindings keep the
             // same instance.
-            if (ScriptsStatistics is null)
-            {
-                ScriptsStatistics = new ObservableCollection<TestRunScriptPassFailData>();
-            }
             ScriptsStatistics.Clear();
             ScriptsStatistics.AddRange(scriptStatisticsSet);
 
