@@ -1,6 +1,5 @@
 using Prism.Commands;
 using IDEA.UI.Wpf.Services;
-#pragma warning disable
 using IDEA.Databases.Backup;
 using IDEA.TestRuns.DB;
 using IDEA.TestRuns.Services;
@@ -53,10 +52,10 @@ namespace TestExecutive.Explorer.Services
 		/// </summary>
 		private static readonly Regex _tableRegex = new Regex(@"TABLE `(\w+)`", RegexOptions.Compiled);
 		/// <summary>
-		/// Names of tables that occur only in old-format dumps; SQLRAW2 drops each of them after
-		/// conversion. Membership in this set is used by GetSqlType as proof of the old format.
+		/// Names of tables that occur only in old-format dumps; _oldTestExecDataSql drops each of
+		/// them after conversion. Membership in this set is used by GetSqlType as proof of the old format.
 		/// </summary>
-		private readonly HashSet<string> _exclusiveOldTestExecColumns = new HashSet<string> { "row", "column", "data", "data_table", "method" };
+		private readonly HashSet<string> _exclusiveOldTestExecTables = new HashSet<string> { "row", "column", "data", "data_table", "method" };
 
 		public TestRunDatabaseBackupService(StatusService statusService)
 		{
@@ -86,7 +85,7 @@ namespace TestExecutive.Explorer.Services
 		/// is kept as Result2 so its value can still be read after the new boolean Result column is
 		/// added.
 		/// </summary>
-		private const string SQLRAW = @"SET @OLD_UNIQUE_CHECKS=@@UNIQUE_CHECKS, UNIQUE_CHECKS=0;
+		private const string _oldTestExecSchemaSql = @"SET @OLD_UNIQUE_CHECKS=@@UNIQUE_CHECKS, UNIQUE_CHECKS=0;
                                         SET @OLD_FOREIGN_KEY_CHECKS=@@FOREIGN_KEY_CHECKS, FOREIGN_KEY_CHECKS=0;
                                         SET @OLD_SQL_MODE=@@SQL_MODE, SQL_MODE='ONLY_FULL_GROUP_BY,STRICT_TRANS_TABLES,NO_ZERO_IN_DATE,NO_ZERO_DATE,ERROR_FOR_DIVISION_BY_ZERO,NO_ENGINE_SUBSTITUTION';
 
@@ -149,7 +148,7 @@ namespace TestExecutive.Explorer.Services
 		/// tester with Id 1. Result becomes 1 only when Result2 is 'P'. Step results get their
 		/// parent from the step tree and their name, method and state from the old lookup tables.
 		/// </summary>
-		private const string SQLRAW2 = @"SET @OLD_UNIQUE_CHECKS=@@UNIQUE_CHECKS, UNIQUE_CHECKS=0;
+		private const string _oldTestExecDataSql = @"SET @OLD_UNIQUE_CHECKS=@@UNIQUE_CHECKS, UNIQUE_CHECKS=0;
                                         SET @OLD_FOREIGN_KEY_CHECKS=@@FOREIGN_KEY_CHECKS, FOREIGN_KEY_CHECKS=0;
                                         SET @OLD_SQL_MODE=@@SQL_MODE, SQL_MODE='ONLY_FULL_GROUP_BY,STRICT_TRANS_TABLES,NO_ZERO_IN_DATE,NO_ZERO_DATE,ERROR_FOR_DIVISION_BY_ZERO,NO_ENGINE_SUBSTITUTION';
 
@@ -330,8 +329,8 @@ namespace TestExecutive.Explorer.Services
 				RestoreDatabase(path, user, pass, name);
 
 				// Runs after either restore path. An old dump is only converted to the base schema
-				// by SQLRAW and SQLRAW2, and the pending migrations bring it up to the schema the
-				// app expects.
+				// by _oldTestExecSchemaSql and _oldTestExecDataSql, and the pending migrations bring it
+				// up to the schema the app expects.
 				TestRunDatabaseService.ApplyPendingMigrations();
 			}
 		}
@@ -358,22 +357,22 @@ namespace TestExecutive.Explorer.Services
 
 				SQLUtilities.Restore(user, pass, dbName, path, true);
 
-				// SQLRAW must run before SQLRAW2. SQLRAW renames the old result columns to Result2
-				// and adds Tester_Id, Script, Parent_Id, Position, Step, Method and State, which
-				// SQLRAW2 fills in and relies on.
-				SQLUtilities.RunMySqlProcess(user, pass, dbName, SQLRAW, true);
+				// _oldTestExecSchemaSql must run before _oldTestExecDataSql. _oldTestExecSchemaSql
+				// renames the old result columns to Result2 and adds Tester_Id, Script, Parent_Id,
+				// Position, Step, Method and State, which _oldTestExecDataSql fills in and relies on.
+				SQLUtilities.RunMySqlProcess(user, pass, dbName, _oldTestExecSchemaSql, true);
 
-				// SQLRAW2 copies data out of the old tables before dropping them, then adds the
-				// new foreign keys. Running it on a database that SQLRAW has not altered fails on
-				// the missing columns.
-				SQLUtilities.RunMySqlProcess(user, pass, dbName, SQLRAW2, true);
+				// _oldTestExecDataSql copies data out of the old tables before dropping them, then
+				// adds the new foreign keys. Running it on a database that _oldTestExecSchemaSql has
+				// not altered fails on the missing columns.
+				SQLUtilities.RunMySqlProcess(user, pass, dbName, _oldTestExecDataSql, true);
 			}
 		}
 
 		private DbType GetSqlType(string path, string dbName)
 		{
-			var inquiryStr1 = $"`{_oldCompatibleDatabaseName}`";
-			var inquiryStr2 = $"`{dbName}`";
+			var quotedOldDatabaseName = $"`{_oldCompatibleDatabaseName}`";
+			var quotedDatabaseName = $"`{dbName}`";
 			// Reads the dump line by line and stops at the first decisive line, so detection
 			// usually costs only the header of the file. A file with no decisive line is read to
 			// the end and yields Unknown.
@@ -386,11 +385,11 @@ namespace TestExecutive.Explorer.Services
 					// The current schema name is checked before the old one, so a line that names
 					// both is treated as a current dump. Swapping these two checks would send such
 					// files through the old-format conversion.
-					if (line.Contains(inquiryStr2))
+					if (line.Contains(quotedDatabaseName))
 					{
 						return DbType.TestExecServer;
 					}
-					if (line.Contains(inquiryStr1))
+					if (line.Contains(quotedOldDatabaseName))
 					{
 						return DbType.OldTestExec;
 					}
@@ -400,7 +399,7 @@ namespace TestExecutive.Explorer.Services
 					if (tableNameMatch != null && tableNameMatch.Success)
 					{
 						var tableName = tableNameMatch.Groups[1].Value;
-						if (_exclusiveOldTestExecColumns.Contains(tableName))
+						if (_exclusiveOldTestExecTables.Contains(tableName))
 						{
 							return DbType.OldTestExec;
 						}
