@@ -294,9 +294,9 @@ namespace TestExecutive.Explorer.ViewModels
 
             try
             {
-                var loadedEnm = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
+                var loadedTestRuns = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
 
-                new TestRunCSVReportGenerator(loadedEnm,
+                new TestRunCSVReportGenerator(loadedTestRuns,
                     DialogServiceWrapper.RaiseSaveFileDialog(Resource.GenerateCSV,
                         ".csv", $"Report-{DateTime.Now:dd-MMM-yyyy-hh-mm-ss}", true)).Generate();
             }
@@ -315,10 +315,10 @@ namespace TestExecutive.Explorer.ViewModels
 
             var ids = enm.Cast<ServerTestRun>().Select(tr => tr.Id).ToHashSet();
 
-            List<ServerTestRun> loadedEnm;
+            List<ServerTestRun> loadedTestRuns;
             try
             {
-                loadedEnm = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
+                loadedTestRuns = await TestRunExtractionUtilities.LoadTestRunAsync(ids, true, true, true);
             }
             catch (Exception ex)
             {
@@ -327,7 +327,7 @@ namespace TestExecutive.Explorer.ViewModels
             }
 
             // A run that fails to print is logged and skipped, and the remaining runs still print.
-            foreach (var testRun in loadedEnm)
+            foreach (var testRun in loadedTestRuns)
             {
                 try
                 {

@@ -82,8 +82,8 @@ namespace TestExecutive.Explorer.ViewModels
 
                 // CSV generation runs off the UI thread, so the window stays responsive during the
                 // write.
-                await Task.Run((Action)(() =>
-                    new TestRunCSVReportGenerator(new List<ServerTestRun> { this._testRun }, filepath).Generate()));
+                await Task.Run(() =>
+                    new TestRunCSVReportGenerator(new List<ServerTestRun> { _testRun }, filepath).Generate());
             }
             catch (Exception ex)
             {
